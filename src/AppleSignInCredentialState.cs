@@ -1,0 +1,13 @@
+namespace Services
+{
+    /// <summary>
+    /// State returned by GetCredentialStateAsync for a given user id.
+    /// </summary>
+    public enum AppleSignInCredentialState
+    {
+        Authorized,
+        Revoked,
+        NotFound,
+        Unknown
+    }
+}

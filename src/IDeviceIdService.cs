@@ -1,0 +1,10 @@
+namespace Services
+{
+    public interface IDeviceIdService
+    {
+        /// <summary>
+        /// Synchronous lookup; no async variant is offered.
+        /// </summary>
+        DeviceId GetDeviceId();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace Services
+{
+    public interface IGoogleHelperService
+    {
+        /// <summary>
+        /// Fetches a GoogleHelperUserProfile asynchronously.
+        /// </summary>
+        Task<GoogleHelperUserProfile> GetProfile();
+    }
+}

@@ -9,4 +9,8 @@ namespace Services
         /// </summary>
         Task<GoogleHelperUserProfile> GetProfile();
     }
+
+    public class GoogleHelperUserProfile
+    {
+    }
 }

@@ -90,14 +90,14 @@ public class NotificationDataMapper {
         dataMapper.RegisterInterface<System.Text.Json.Nodes.JsonValue>();
 
         dataMapper.RegisterJsonObject<LocalNotificationRequest>(
-            from: m => new LocalNotificationRequest(
+            fromJson: m => new LocalNotificationRequest(
                 id: m.GetField<string>("id"),
                 title: m.GetField<string>("title"),
                 body: m.GetField<string>("body"),
                 time: m.GetField<DateTimeOffset>("time"),
                 payload: m.GetField<(string, string)[]>("payload")
             ),
-            to: (m, v) => new System.Text.Json.Nodes.JsonObject {
+            toJson: (m, v) => new System.Text.Json.Nodes.JsonObject {
                 ["id"] = v.Id,
                 ["title"] = v.Title,
                 ["body"] = v.Body,
@@ -107,7 +107,7 @@ public class NotificationDataMapper {
         );
 
         dataMapper.RegisterJsonObject<NotificationReaction>(
-            from: m => new NotificationReaction(
+            fromJson: m => new NotificationReaction(
                 source: m.GetField<NotificationSourceEnum>("source"),
                 reaction: m.GetField<ReactionEnum>("reaction"),
                 title: m.GetField<string>("title"),
@@ -115,7 +115,7 @@ public class NotificationDataMapper {
                 timestamp: m.GetField<DateTimeOffset>("timestamp"),
                 payload: m.GetField<Dictionary<string, string>>("payload")
             ),
-            to: (m, v) => new System.Text.Json.Nodes.JsonObject {
+            toJson: (m, v) => new System.Text.Json.Nodes.JsonObject {
                 ["source"] = m.Get<System.Text.Json.Nodes.JsonValue>(v.Source),
                 ["reaction"] = m.Get<System.Text.Json.Nodes.JsonValue>(v.Reaction),
                 ["title"] = v.Title,
@@ -138,9 +138,9 @@ public class NotificationDataMapper {
         dataMapper.RegisterJsonList<NotificationReaction>();
 
         dataMapper.RegisterJsonObject<Dictionary<string, string>>(
-            from: m => m.Data.ToDictionary(it => it.Key,
+            fromJson: m => m.Data.ToDictionary(it => it.Key,
                 it => m.Mapper.Get<string>(it.Value)),
-            to: (m, o) => {
+            toJson: (m, o) => {
                 var ret = new System.Text.Json.Nodes.JsonObject();
                 foreach (var (k, v) in o) {
                     ret[k] = v;

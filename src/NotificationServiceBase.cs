@@ -18,6 +18,7 @@ public abstract class NotificationServiceBase : INotificationService
     public abstract IReadOnlyList<LocalNotificationRequest> ScheduledLocalNotifications { get; }
     public abstract void Schedule(LocalNotificationRequest notificationRequest);
     public abstract void Cancel(LocalNotificationRequest notificationRequest);
+    public abstract void CancelAllDisplayedNotifications();
 
     /// <summary>
     /// Returns a copy, so callers can enumerate it while reactions are added.

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -38,10 +39,10 @@ public static partial class DataMapperExtensions
         {
             switch (it.GetValueKind())
             {
-                // A quoted number such as "2.5" is read with float.Parse, which follows the
-                // current culture's decimal separator.
+                // A quoted number such as "2.5" is read with the invariant culture, as JSON text
+                // is culture-free.
                 case JsonValueKind.String:
-                    return float.Parse((string)it);
+                    return float.Parse((string)it, CultureInfo.InvariantCulture);
 
                 case JsonValueKind.Number:
                     return (float)it;

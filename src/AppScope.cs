@@ -100,6 +100,7 @@ namespace Services
             private readonly Func<TImpl> _buildFunc = buildFunc;
             private TImpl _obj;
             private IDisposable _disposable;
+            private bool _doNotDispose;
 
             #endregion
 
@@ -120,6 +121,7 @@ namespace Services
 
             public override void DoNotDispose()
             {
+                _doNotDispose = true;
                 _disposable = null;
             }
 
@@ -132,7 +134,7 @@ namespace Services
                     // Built on first request and cached; a factory that returns null is called
                     // again on the next request.
                     _obj = _buildFunc();
-                    _disposable = _obj as IDisposable;
+                    _disposable = _doNotDispose ? null : _obj as IDisposable;
                 }
                 return _obj;
             }

@@ -71,6 +71,7 @@ public class DataMapper : IDataMapper
         Register<string, int>((m, it) => int.TryParse(it, out var v) ? v : 0);
         // The cast truncates toward zero, so 2.9 gives 2 and -2.9 gives -2.
         Register<double, int>((m, it) => (int)it);
+        Register<int, int>((m, it) => it);
 
         RegisterNull(m => 0f);
         Register<float, float>((m, it) => it);

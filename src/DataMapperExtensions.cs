@@ -58,7 +58,7 @@ public static partial class DataMapperExtensions
             switch (it.GetValueKind())
             {
                 case JsonValueKind.String:
-                    return int.Parse((string)it);
+                    return int.Parse((string)it, CultureInfo.InvariantCulture);
 
                 case JsonValueKind.Number:
                     return (int)it;

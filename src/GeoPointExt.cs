@@ -25,7 +25,7 @@ public static class GeoPointExt
             }
             // Scales the step by target over measured: if 0.001° measured 66 m and the target is
             // 100 m, the next step is about 0.00152°.
-            deltaLon = (meter * deltaLon) / m;
+            deltaLon = (meter * Math.Abs(deltaLon)) / m;
             p2 = new GeoPoint(o.Longitude + deltaLon, o.Latitude);
         }
         return p2;
@@ -45,7 +45,7 @@ public static class GeoPointExt
             {
                 break;
             }
-            deltaLon = (meter * deltaLon) / m;
+            deltaLon = (meter * Math.Abs(deltaLon)) / m;
             p2 = new GeoPoint(o.Longitude, o.Latitude + deltaLon);
         }
         return p2;

@@ -57,6 +57,7 @@ namespace Services
             }
 
             _executing = true;
+            try
             {
                 action();
 
@@ -67,7 +68,10 @@ namespace Services
                     actionInner();
                 }
             }
-            _executing = false;
+            finally
+            {
+                _executing = false;
+            }
         }
     }
 

@@ -166,9 +166,8 @@ public class ISBN13 {
 
     public static bool TryParse(string s, out ISBN13 result) {
         if (s is { Length: 13 } && IsIsbnPrefix13.Any(s.StartsWith)) {
-            // char.IsDigit also accepts non-ASCII Unicode digits; for those, subtracting '0' gives
-            // values that are not 0 to 9, so the check digit comparison decides.
-            if (s.ToCharArray().All(char.IsDigit)) {
+            // Only ASCII '0' to '9' count, so subtracting '0' gives each digit's value.
+            if (s.ToCharArray().All(char.IsAsciiDigit)) {
                 var digits = s.ToCharArray().Select(it => it - '0').ToArray();
                 var sum = (
                     3 * (digits[1] + digits[3] + digits[5] + digits[7] + digits[9] + digits[11]) +

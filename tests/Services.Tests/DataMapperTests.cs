@@ -19,6 +19,7 @@ public class DataMapperTests
         Assert.Equal(42, mapper.Get<int>("42"));
         Assert.Equal(0, mapper.Get<int>("abc"));
         Assert.Equal(-2, mapper.Get<int>(-2.9));
+        Assert.Equal(7, mapper.Get<int>(7));
         Assert.Equal(1.5f, mapper.Get<float>(1.5));
         Assert.Equal(2.5f, mapper.Get<float>(2.5f));
         Assert.Equal(0.25, mapper.Get<double>(0.25));
@@ -93,16 +94,19 @@ public class JsonMapperTests
         Assert.Equal("\"Red\"", mapper.Get<JsonValue>(Color.Red).ToJsonString());
     }
 
-    [Fact]
-    public void FloatTextIsCultureFree()
+    [Theory]
+    [InlineData("de-DE")]
+    [InlineData("he-IL")]
+    public void NumberTextIsCultureFree(string name)
     {
         var culture = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        CultureInfo.CurrentCulture = new CultureInfo(name);
         try
         {
             var mapper = Build();
             Assert.Equal(2.5f, mapper.Get<float>(JsonNode.Parse("\"2.5\"")));
             Assert.Equal(2.5f, mapper.Get<float>(JsonNode.Parse("2.5")));
+            Assert.Equal(-5, mapper.Get<int>(JsonNode.Parse("\"-5\"")));
         }
         finally
         {

@@ -17,6 +17,12 @@ public class GeoTests
         var north = minsk.AddNorth(40);
         Assert.Equal((minsk.Longitude, 0.04), (north.Longitude, Math.Round(minsk.GetDistanceInKm(north), 6)));
         Assert.True(north.Latitude > minsk.Latitude);
+        var west = minsk.AddEast(-250);
+        Assert.True(west.Longitude < minsk.Longitude);
+        Assert.Equal(0.25, minsk.GetDistanceInKm(west), 6);
+        var south = minsk.AddNorth(-40);
+        Assert.True(south.Latitude < minsk.Latitude);
+        Assert.Equal(0.04, minsk.GetDistanceInKm(south), 6);
         Assert.Equal(0, new GeoPoint(0, 90).GetDistanceInKm(new GeoPoint(0, 90).AddEast(10)), 6);
 
         var (x, y) = new GeoPoint(10, 20).Lerp(new GeoPoint(20, 40), 0.5);
@@ -60,7 +66,7 @@ public class IsbnTests
     [Fact]
     public void BadInputIsRefused()
     {
-        foreach (var s in new[] { null, "0306406151", "03064061X2", "030640615?", "030640615", "9780306406158", "1230306406157" })
+        foreach (var s in new[] { null, "0306406151", "03064061X2", "030640615?", "030640615", "9780306406158", "1230306406157", "978\u0660306406155" })
         {
             Assert.False(ISBN13.TryParseAny(s, out var result));
             Assert.Null(result);

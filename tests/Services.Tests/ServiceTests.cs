@@ -42,6 +42,18 @@ public class SignalBusTests
         bus.Fire(1);
         Assert.Equal(["first 1", "second 1", "first 2", "second 2", "late 2"], log);
     }
+
+    [Fact]
+    public void AHandlerThatThrowsDoesNotStopTheBus()
+    {
+        var bus = new SignalBus();
+        var got = new List<int>();
+        bus.Subscribe<int>(n => { if (n == 1) throw new InvalidOperationException(); });
+        Assert.Throws<InvalidOperationException>(() => bus.Fire(1));
+        bus.Subscribe<int>(got.Add);
+        bus.Fire(2);
+        Assert.Equal([2], got);
+    }
 }
 
 public class StorageTests

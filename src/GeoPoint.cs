@@ -88,9 +88,8 @@ public class GeoPoint
     public GeoPoint Lerp(GeoPoint other, double amount)
     {
         var am1 = 1.0 - amount;
-        var r = new GeoPoint(
+        return new GeoPoint(
             Longitude * am1 + other.Longitude * amount,
             Latitude * am1 + other.Latitude * amount);
-        return r;
     }
 }

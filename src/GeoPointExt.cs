@@ -36,8 +36,8 @@ public static class GeoPointExt
     /// </summary>
     public static GeoPoint AddNorth(this GeoPoint o, double meter)
     {
-        double deltaLon = 0.001;
-        var p2 = new GeoPoint(o.Longitude, o.Latitude + deltaLon);
+        double deltaLat = 0.001;
+        var p2 = new GeoPoint(o.Longitude, o.Latitude + deltaLat);
         for (int it = 0; it < 4; it++)
         {
             var m = GetDistanceInKm(o, p2) * 1000;
@@ -45,15 +45,15 @@ public static class GeoPointExt
             {
                 break;
             }
-            deltaLon = (meter * Math.Abs(deltaLon)) / m;
-            p2 = new GeoPoint(o.Longitude, o.Latitude + deltaLon);
+            deltaLat = (meter * Math.Abs(deltaLat)) / m;
+            p2 = new GeoPoint(o.Longitude, o.Latitude + deltaLat);
         }
         return p2;
     }
 
-    private static double toRadians(double angleIn10thofaDegree)
+    private static double toRadians(double angleInDegrees)
     {
-        return (angleIn10thofaDegree * Math.PI) / 180; 
+        return (angleInDegrees * Math.PI) / 180; 
     }
     
     /// <summary>

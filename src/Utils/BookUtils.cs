@@ -52,19 +52,18 @@ public sealed class ISBN10 {
     public static bool TryParse(string s, out ISBN10 result) {
         // Null or any length other than 10 falls through to the failure result below.
         if (s is { Length: 10 }) {
-            var isbn10WithoutChecksum = s;
+            var isbn10 = s;
             var sum = 0;
             for (var i = 0; i < 9; i++) {
-                var c = isbn10WithoutChecksum[i];
+                var c = isbn10[i];
                 if (c < '0' || c > '9') {
                     result = null;
                     return false;
                 }
-                // Weights run from 10 down to 2 across the first nine digits; 48 is the code of
-                // '0'.
-                sum += (c - 48) * (10 - i);
+                // Weights run from 10 down to 2 across the first nine digits.
+                sum += (c - '0') * (10 - i);
             }
-            var lastChar = isbn10WithoutChecksum[9];
+            var lastChar = isbn10[9];
             // An 'X' in the final position counts as 10 and is accepted only there; an 'X' earlier
             // fails the digit check.
             if (lastChar == 'X') {
@@ -72,10 +71,10 @@ public sealed class ISBN10 {
             } else if (lastChar == 'x') {
                 // A lowercase 'x' is accepted, but the stored value is uppercased, so "...x" and
                 // "...X" compare equal.
-                isbn10WithoutChecksum = isbn10WithoutChecksum.ToUpperInvariant();
+                isbn10 = isbn10.ToUpperInvariant();
                 sum += 10;
             } else if (lastChar >= '0' && lastChar <= '9') {
-                sum += lastChar - 48;
+                sum += lastChar - '0';
             } else {
                 result = null;
                 return false;
@@ -83,7 +82,7 @@ public sealed class ISBN10 {
             // Example: 0306406152 gives a weighted sum of 130 plus check digit 2, which is 132,
             // and 132 is divisible by 11.
             if (sum % 11 == 0) {
-                result = new ISBN10(isbn10WithoutChecksum);
+                result = new ISBN10(isbn10);
                 return true;
             }
         }
@@ -103,7 +102,7 @@ public class ISBN13 {
     /// TryParse rejects a 13-digit string that does not start with one of these prefixes, even if
     /// its check digit is correct.
     /// </summary>
-    private static IReadOnlyList<string> IsIsbnPrefix13 = ["978", "979", "290"];
+    private static IReadOnlyList<string> Isbn13Prefixes = ["978", "979", "290"];
     private ISBN13(string isbn13) {
         Value = isbn13;
     }
@@ -165,10 +164,10 @@ public class ISBN13 {
     }
 
     public static bool TryParse(string s, out ISBN13 result) {
-        if (s is { Length: 13 } && IsIsbnPrefix13.Any(s.StartsWith)) {
+        if (s is { Length: 13 } && Isbn13Prefixes.Any(s.StartsWith)) {
             // Only ASCII '0' to '9' count, so subtracting '0' gives each digit's value.
-            if (s.ToCharArray().All(char.IsAsciiDigit)) {
-                var digits = s.ToCharArray().Select(it => it - '0').ToArray();
+            if (s.All(char.IsAsciiDigit)) {
+                var digits = s.Select(it => it - '0').ToArray();
                 var sum = (
                     3 * (digits[1] + digits[3] + digits[5] + digits[7] + digits[9] + digits[11]) +
                     digits[0] + digits[2] + digits[4] + digits[6] + digits[8] + digits[10] 
